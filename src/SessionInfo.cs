@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.IO;
+using System.Text.RegularExpressions;
 using IOPath = System.IO.Path;
 using EmbeddedUI.Extensions;
 
@@ -386,6 +387,13 @@ namespace EmbeddedUI {
 
 
 		/// <summary>
+		/// True for a full local path (C:\...) or a UNC path (\\server\share...) with valid characters.
+		/// </summary>
+		public static bool VerifyTargetPath(string path) {
+			return path.IsValidPathName() && Regex.IsMatch(path, @"^([A-Za-z]:\\|\\\\[^\\]+\\[^\\]+)");
+		}
+
+		/// <summary>
 		/// Returns a message for the first drive short of space, or null when there is enough, the
 		/// path is a UNC share, the cost is zero or any error occurs.
 		/// </summary>
@@ -427,7 +435,15 @@ namespace EmbeddedUI {
 		}
 
 
+		/// <summary>
+		/// Hands the properties that TryCommit gathered to the installer.
+		/// </summary>
 		public void CommitTo(Session _session) {
+			if (disableCommit || commitedProps == null)
+				return;
+			foreach (var prop in commitedProps) {
+				_session[prop.Key] = prop.Value;
+			}
 		}
 
 		/// <summary>

@@ -457,6 +457,11 @@ namespace EmbeddedUI.Extensions
             return def;
         }
 
+        public static string ToSafeStr(this object value)
+        {
+            return value == null ? "" : value.ToString();
+        }
+
         public static string QuoteWrap(this string value, char q = '"')
         {
             if (value == null)
