@@ -177,11 +177,9 @@ namespace EmbeddedUI
                         string title = messageRecord.FormatString;
                         progress.Reset(title.IsDefined() ? title : null, messageRecord.GetInteger(1) == 1);
                     }
-                    return MessageResult.None;
-
-                default:
-                    return MessageResult.None;
+                    break;
             }
+            return MessageResult.None;
         }
 
         /// <summary>Complete closes the wizard; otherwise the canceled page waits for Close.</summary>
