@@ -61,7 +61,7 @@ namespace Microsoft.Deployment.WindowsInstaller
         public int CountRows(string table) => (Tables[table] ?? throw new InstallerException("Unknown table: " + table)).Rows.Count;
     }
 
-    public class TableCollection : IEnumerable<TableInfo>
+    public class TableCollection
     {
         private readonly List<TableInfo> tables = new List<TableInfo>();
 
@@ -69,10 +69,6 @@ namespace Microsoft.Deployment.WindowsInstaller
         public TableInfo this[string table] => tables.FirstOrDefault(t => t.Name == table);
 
         internal void Add(TableInfo table) => tables.Add(table);
-
-        public IEnumerator<TableInfo> GetEnumerator() => tables.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class TableInfo
