@@ -36,6 +36,7 @@ namespace EmbeddedUI
 
         private void LoadLicense(Stream rtf)
         {
+            rtf.Position = 0;
             // Selecting everything first makes Load replace the whole document rather than insert
             // at the caret.
             this.LicenseTextBox.SelectAll();
