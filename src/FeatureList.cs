@@ -533,18 +533,20 @@ public class FeatureList : ObservableCollection<FeatureItem>
 
             if (session.Database.IsTableNotEmpty("Condition"))
             {
-                // The feature id is inserted into the SQL text without escaping, so an id
-                // containing a quote makes the query fail, and defValue is returned.
-                var sql = $"select Condition from Condition where Feature_ = '{featureId}'";
-                var condition = session.SafeFetchStr(sql, null);
-
-                // Only the first matching Condition row is evaluated. If it is true, the Level is
-                // then fetched by feature id again, which may come from a different row when
-                // several exist.
-                if (!string.IsNullOrWhiteSpace(condition) && session.EvaluateCondition(condition))
+                // A feature may have several Condition rows: the first whose condition is true
+                // gives the level.
+                using (var view = session.Database.OpenView("SELECT `Condition`, `Level` FROM `Condition` WHERE `Feature_` = ?"))
                 {
-                    sql = $"select Level from Condition where Feature_ = '{featureId}'";
-                    return session.SafeFetchInt(sql);
+                    view.Execute(new Record(featureId));
+                    foreach (var rec in view)
+                    {
+                        using (rec)
+                        {
+                            string condition = rec.GetString(1);
+                            if (!string.IsNullOrWhiteSpace(condition) && session.EvaluateCondition(condition))
+                                return rec.GetInteger(2);
+                        }
+                    }
                 }
             }
         }

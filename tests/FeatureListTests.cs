@@ -44,6 +44,16 @@ namespace EmbeddedUI.Tests
         }
 
         [Fact]
+        public void ConditionRowsSetTheLevelOfTheRowWhoseConditionIsTrue()
+        {
+            var package = Tree().Rows("Condition", new[] { "Feature_", "Level", "Condition" },
+                new object[] { "Samples", 0, "NOT ProductName" },
+                new object[] { "Samples", 1, "ProductName" });
+
+            Assert.Equal(new bool?[] { true }, Checks(Load(package), "Samples"));
+        }
+
+        [Fact]
         public void RequiredAndLevelZeroItemsNeverChange()
         {
             var list = Load();
