@@ -148,9 +148,9 @@ namespace EmbeddedUI {
 			// undefined Rollback scenario
 			if (currentPhase == 2 & reset && total == 0 && MoveForward) {
 				Progress = 1.0;
-			} else if (hasRollback || currentPhase > 2) {
+			} else if ((hasRollback || currentPhase > 2) && total != 0) {
 				// After a rollback or past phase three the bar shows the raw ratio with no
-				// segments, e.g. 30 of 60 gives 0.5.
+				// segments, e.g. 30 of 60 gives 0.5; an empty phase leaves it as it was.
 				double r = (double)completed / total;
 				Progress = r;
 			} else if (currentPhase >= 0 && total > 0) {

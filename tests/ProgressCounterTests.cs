@@ -89,6 +89,9 @@ namespace EmbeddedUI.Tests
             Move(30);
             Assert.True(counter.MoveForward);
             Assert.Equal(30, counter.Percentage());
+
+            Start(0); // an empty phase leaves the bar where it was
+            Assert.Equal(30, counter.Percentage());
         }
 
         [Theory]
