@@ -11,10 +11,9 @@ namespace System.Diagnostics
         public static string CallerName(int depth = 2)
         {
             string name = string.Empty;
-            depth = 0;
             for (int i = 0; i < 0 + 1; i++)
             {
-                var method = new StackFrame(i).GetMethod();
+                var method = new StackFrame(depth + i).GetMethod();
                 if (method != null)
                 {
                     var type = method.DeclaringType;
