@@ -92,8 +92,9 @@ namespace EmbeddedUI
         }
 
         /// <summary>
-        /// The source button set is needed because OK alone cannot tell a plain OK from Retry. None
-        /// and any unlisted result give MessageResult.None.
+        /// The source button set is needed because OK alone cannot tell a plain OK from Retry, nor
+        /// Yes, No and Cancel from Abort, Retry and Ignore. None and any unlisted result give
+        /// MessageResult.None.
         /// </summary>
         public static Microsoft.Deployment.WindowsInstaller.MessageResult Convert(MessageBoxResult result, Microsoft.Deployment.WindowsInstaller.MessageButtons source)
         {
@@ -104,10 +105,16 @@ namespace EmbeddedUI
                         return Microsoft.Deployment.WindowsInstaller.MessageResult.Retry;
                     return Microsoft.Deployment.WindowsInstaller.MessageResult.OK;
                 case MessageBoxResult.Cancel:
+                    if (source == Microsoft.Deployment.WindowsInstaller.MessageButtons.AbortRetryIgnore)
+                        return Microsoft.Deployment.WindowsInstaller.MessageResult.Ignore;
                     return Microsoft.Deployment.WindowsInstaller.MessageResult.Cancel;
                 case MessageBoxResult.Yes:
+                    if (source == Microsoft.Deployment.WindowsInstaller.MessageButtons.AbortRetryIgnore)
+                        return Microsoft.Deployment.WindowsInstaller.MessageResult.Abort;
                     return Microsoft.Deployment.WindowsInstaller.MessageResult.Yes;
                 case MessageBoxResult.No:
+                    if (source == Microsoft.Deployment.WindowsInstaller.MessageButtons.AbortRetryIgnore)
+                        return Microsoft.Deployment.WindowsInstaller.MessageResult.Retry;
                     return Microsoft.Deployment.WindowsInstaller.MessageResult.No;
                 default:
                     return Microsoft.Deployment.WindowsInstaller.MessageResult.None;
