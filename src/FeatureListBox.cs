@@ -36,9 +36,7 @@ namespace EmbeddedUI
 			Size size = base.MeasureOverride(constraint);
 
 			if (size.Width > maxWidth) {
-				// The stored width is the offered width, not the measured one, so later
-				// measurements are padded to it.
-				maxWidth = constraint.Width;
+				maxWidth = size.Width;
 			} else if (size.Width < maxWidth) {
 				size.Width = maxWidth;
 			}
