@@ -35,15 +35,23 @@ namespace EmbeddedUI
 			_needVerifyDiskSpace = true;			
 			Features = EuiHandler.SetupInfo.Features;
 			DataContext = this;
-			Features.CollectionChanged += Features_CollectionChanged;
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
         }
 
         void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // Fills the space text, the check-all box and the disk check on first show; the null
+            Features.CollectionChanged += Features_CollectionChanged;
+            // Fills the space text, the check-all box and the disk check on each show; the null
             // arguments are never read.
             Features_CollectionChanged(null, null);
+        }
+
+        void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            // The list outlives the page: a page no longer shown stops following it and checking.
+            Features.CollectionChanged -= Features_CollectionChanged;
+            verifyTimer?.Stop();
         }
 
 		private void Features_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -52,6 +52,8 @@ namespace EmbeddedUI
 				InstallTypeStack.Visibility = Visibility.Collapsed;
 			}
 
+			// The page is built anew each time it is shown, so its checks stop when it goes.
+			Unloaded += (s, e) => verifyTimer?.Stop();
 		}
 		/// <summary>
 		/// Every TargetPath change, whether typed, browsed or set in code, copies the value to the
