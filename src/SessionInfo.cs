@@ -260,7 +260,7 @@ namespace EmbeddedUI {
 				string productRegFolder = session.SessionOrProductProp("ProductRegFolder");
 				string regPath = string.Format("SOFTWARE\\WELLETEC\\{0}\\{1}", productRegFolder, manualVer);
 
-				RegistryKey regKey = Registry.LocalMachine.OpenSubKey(regPath);
+				using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(regPath))
 				if (regKey != null) {
 					string nowUCode = session.SessionOrProductProp("UpgradeCode").NormalizeGuid();
 
