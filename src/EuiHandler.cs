@@ -486,6 +486,7 @@ namespace EmbeddedUI
                 //join together with UI thread again
                 mainWnd.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    System.Windows.Input.Mouse.OverrideCursor = oldCursor;
                     try
                     {
                         mainWnd.InstallWelcome(sessionInfo);
@@ -495,7 +496,6 @@ namespace EmbeddedUI
                     }
                 }), DispatcherPriority.Input);
             });
-            System.Windows.Input.Mouse.OverrideCursor = oldCursor;
         }
         public void StartInstall()
         {
