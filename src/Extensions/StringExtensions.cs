@@ -8,9 +8,9 @@ namespace EmbeddedUI.Extensions
     {
         public static bool EqualsNO(this string value)
         {
-            // ToUpper follows the current culture, so the word match can depend on the UI
-            // language; null input throws.
-            value = value.ToUpper();
+            // The invariant culture keeps the match the same in every UI language; null input
+            // throws.
+            value = value.ToUpperInvariant();
             return value.Equals("0") || value.Equals("NO") || value.Equals("OFF") || value.Equals("DISABLE");
         }
 
@@ -272,9 +272,9 @@ namespace EmbeddedUI.Extensions
             }
 
 
-            // Directory results always end in one separator unless file is true, so "c:\blah" and
-            // "c:\blah\" compare equal afterwards.
-            if (!file && !path.EndsWith("\\"))
+            // Directory results always end in one separator unless file is true or the path is
+            // empty, so "c:\blah" and "c:\blah\" compare equal afterwards.
+            if (!file && path.Length > 0 && !path.EndsWith("\\"))
             {
                 path += "\\";
             }
