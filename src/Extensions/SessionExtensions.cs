@@ -199,18 +199,6 @@ namespace EmbeddedUI.Extensions
             }
         }
 
-        public static int SafeFetchInt(this Session session, string sql, int def = 0)
-        {
-            try
-            {
-                return Convert.ToInt32(session.Database.ExecuteScalar(sql, (Record)null) ?? def);
-            }
-            catch (Exception)
-            {
-                return def;
-            }
-        }
-
         /// <summary>The first row's two fields; a pair of nulls when there is no row.</summary>
         public static Tuple<string, string> FetchPair(this Session session, string sql)
         {
