@@ -301,7 +301,7 @@ namespace EmbeddedUI
         }
 
         /// <summary>
-        /// Runs on the installer thread. A result of -1 marks a failure and may be replaced by OK
+        /// Runs on the installer thread. An Error result marks a failure and may be replaced by OK
         /// after one error box. A pending cancel request overrides any result with Cancel.
         /// </summary>
         public MessageResult ProcessMessage(InstallMessage messageType, Record messageRecord, MessageButtons buttons, MessageIcon icon, MessageDefaultButton defaultButton)
@@ -314,7 +314,7 @@ namespace EmbeddedUI
                 detectInstallState(messageType, messageRecord);
                 if (appExitReached.WaitOne(0) || uiThread == null)
                 {
-                    msgRes = (MessageResult)(-1);
+                    msgRes = MessageResult.Error;
                 }
                 else
                 {
@@ -335,7 +335,7 @@ namespace EmbeddedUI
                         }
                         catch (Exception)
                         {
-                            return (MessageResult)(-1);
+                            return MessageResult.Error;
                         }
                     }));
 
@@ -373,14 +373,14 @@ namespace EmbeddedUI
             catch (Exception)
             {
                 //fail
-                msgRes = (MessageResult)(-1);
+                msgRes = MessageResult.Error;
             }
 
             //reset pause event during message processing
             WaitHandle_WaitAny(waitInstallPause, "InstallPause (2)");
 
             //failure processing
-            if (msgRes == (MessageResult)(-1) && processErrorOnce && InitializeErrorMessaged == false)
+            if (msgRes == MessageResult.Error && processErrorOnce && InitializeErrorMessaged == false)
             {
                 // At most one error box per handler, and none if initialization already showed
                 // one.
@@ -410,7 +410,7 @@ namespace EmbeddedUI
         {
             // Counts an InstallEnd only when field 3 is 1. Shutdown compares this count with
             // installsRequiredCount.
-            if (messageRecord != null && messageType == InstallMessage.InstallEnd && messageRecord != null && messageRecord.FieldCount >= 3 && messageRecord.GetInteger(3/*IsFinished*/) == 1)
+            if (messageType == InstallMessage.InstallEnd && messageRecord != null && messageRecord.FieldCount >= 3 && messageRecord.GetInteger(3/*IsFinished*/) == 1)
             {
                 installsFinishedCount++;
             }
@@ -451,12 +451,12 @@ namespace EmbeddedUI
             {
                 //NOTE: async context of wizard's ProcessMessage
 
-                var eh = lazyInit();
+                var info = lazyInit();
 
-                sessionInfo = eh;
+                sessionInfo = info;
                 // The new SessionInfo also replaces baseInfo, so later message box titles use its
                 // product name.
-                baseInfo = eh;//rewrite with new session info
+                baseInfo = info;//rewrite with new session info
             }
             catch (InstallCanceledException)
             {
@@ -595,8 +595,8 @@ namespace EmbeddedUI
                 if (wnd != null)
                 {
                     //light emphasize on taskbar?
-                    var oldPgress = wnd.TaskbarItemInfo.ProgressState;
-                    double oldPgVal = wnd.TaskbarItemInfo.ProgressValue;
+                    var oldProgressState = wnd.TaskbarItemInfo.ProgressState;
+                    double oldProgressValue = wnd.TaskbarItemInfo.ProgressValue;
                     wnd.TaskbarItemInfo.ProgressValue = 100;
                     // The taskbar shows an error or paused state while the box is open. The prior
                     // state and value are restored afterwards.
@@ -604,8 +604,8 @@ namespace EmbeddedUI
 
                     mbr = FlatMessageBox.Show(wnd, text, msgTitle, img, btns);
 
-                    wnd.TaskbarItemInfo.ProgressState = oldPgress;
-                    wnd.TaskbarItemInfo.ProgressValue = oldPgVal;
+                    wnd.TaskbarItemInfo.ProgressState = oldProgressState;
+                    wnd.TaskbarItemInfo.ProgressValue = oldProgressValue;
                 }
                 else
                 {
@@ -620,8 +620,8 @@ namespace EmbeddedUI
                 try
                 {
                     // Falls back to the plain WPF box. If that also fails, the result stays 0.
-                    var mbStr = System.Windows.MessageBox.Show(text, msgTitle, btns, img);
-                    msgr = MessageTools.Convert(mbStr, buttons);
+                    var plainResult = System.Windows.MessageBox.Show(text, msgTitle, btns, img);
+                    msgr = MessageTools.Convert(plainResult, buttons);
                 }
                 catch (Exception)
                 {
@@ -652,7 +652,7 @@ namespace EmbeddedUI
                 // Complete only when at least one install finished and the count reached
                 // installsRequiredCount. Required 1 and finished 1 gives true; finished 0 gives
                 // false.
-                bool setupComplete = (installsFinishedCount == 0 ? false : installsFinishedCount < installsRequiredCount ? false : true);
+                bool setupComplete = installsFinishedCount != 0 && installsFinishedCount >= installsRequiredCount;
                 // The exit page is queued on the UI thread, then the caller blocks without timeout
                 // until that thread ends.
                 mainWnd.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
