@@ -13,12 +13,12 @@ namespace EmbeddedUI.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Null converts to false, so it negates to true.
-            return System.Convert.ToBoolean(value) ? false : true;
+            return !System.Convert.ToBoolean(value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return System.Convert.ToBoolean(value) ? false : true;
+            return !System.Convert.ToBoolean(value);
         }
     }
 
@@ -44,7 +44,7 @@ namespace EmbeddedUI.Converters
         {         
             // Compares by reference; content that is not the true element, including null, maps
             // back to false.
-            return ((value as FrameworkElement) == trueContent) ? true : false;
+            return (value as FrameworkElement) == trueContent;
         }
     }
 
