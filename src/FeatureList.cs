@@ -323,9 +323,7 @@ public class FeatureList : ObservableCollection<FeatureItem>
                         int attributes  = rec.GetInteger(8);
                         if (forceAllowAbsent)
                         {
-                            // 16 is msidbFeatureAttributesUIDisallowAbsent in the Windows
-                            // Installer Feature attributes.
-                            attributes &= ~16; // убрать атрибут запрета отказа от установки
+                            attributes &= ~(int)FeatureAttributes.UIDisallowAbsent; // убрать атрибут запрета отказа от установки
                         }
 
                         list.Add(new FeatureItem(fid, rec.GetString(2) ?? "", rec.GetString(3), rec.GetString(4), rec.GetInteger(5), level, rec.GetString(7), attributes, uiLevel, null));
@@ -394,7 +392,7 @@ public class FeatureList : ObservableCollection<FeatureItem>
             
             // Заполнить словарь стоимости файлов по компонентам
             // с учетом где они загружаются. На системный, на установочный
-            Dictionary<string, DiskSpace> compfsc = new Dictionary<string, DiskSpace>();
+            Dictionary<string, DiskSpace> componentCosts = new Dictionary<string, DiskSpace>();
             // Проверить компонент в INSTALLDIR и вложенных
             var installDirs = QueryInstalldirComps(db);
 
@@ -410,13 +408,13 @@ public class FeatureList : ObservableCollection<FeatureItem>
                     using (rec)
                     {
                         string componentId  = rec.GetString(2);
-                        int sz              = rec.GetInteger(4);
+                        int size            = rec.GetInteger(4);
 
                         bool isInstallDrive = installDirs.Contains(componentId);
-                        if (compfsc.ContainsKey(componentId))
-                            compfsc[componentId].Add(isInstallDrive, sz);
+                        if (componentCosts.ContainsKey(componentId))
+                            componentCosts[componentId].Add(isInstallDrive, size);
                         else
-                            compfsc.Add(componentId, new DiskSpace(isInstallDrive, sz));
+                            componentCosts.Add(componentId, new DiskSpace(isInstallDrive, size));
                     }
                 }
             }
@@ -438,14 +436,13 @@ public class FeatureList : ObservableCollection<FeatureItem>
                             using (rec)
                             {
                                 string compId     = rec.GetString(2);
-                                int sz            = rec.GetInteger(4);
-                                var rootPath      = rec.GetString(3);
+                                int size          = rec.GetInteger(4);
 
                                 bool isInstallDrive = installDirs.Contains(compId);
-                                if (compfsc.ContainsKey(compId))
-                                    compfsc[compId].Add(isInstallDrive, sz);
+                                if (componentCosts.ContainsKey(compId))
+                                    componentCosts[compId].Add(isInstallDrive, size);
                                 else
-                                    compfsc.Add(compId, new DiskSpace(isInstallDrive, sz));
+                                    componentCosts.Add(compId, new DiskSpace(isInstallDrive, size));
                             }
                         }
                     }
@@ -483,9 +480,9 @@ public class FeatureList : ObservableCollection<FeatureItem>
                                 }
                             }
 
-                            if (compfsc.ContainsKey(compId))
+                            if (componentCosts.ContainsKey(compId))
                             {
-                                var cost = compfsc[compId];
+                                var cost = componentCosts[compId];
                                 if (dict.ContainsKey(fid))
                                     dict[fid].Add(cost);
                                 else
@@ -513,7 +510,7 @@ public class FeatureList : ObservableCollection<FeatureItem>
             foreach (var item in list)
             {
                 var prop = productInst.Features.FirstOrDefault(e => e.FeatureName == item.FeaId);
-                item.SetInstalled(prop != null ? (prop as InstallationPart).State : InstallState.Default);
+                item.SetInstalled(prop != null ? prop.State : InstallState.Default);
             }
         }
         catch (Exception)
