@@ -110,12 +110,12 @@ namespace EmbeddedUI
             ChildList = children;
         }
 
-        public void InitOrder(int poz, string pid)
+        public void InitOrder(int position, string parentId)
         {
             // Positions map to even nonzero values, so 0 gives 2 and 3 gives 8. Reordered items
             // are therefore never hidden by Display.
-            Display = poz*2 + 2;
-            ParentId = pid;
+            Display = position*2 + 2;
+            ParentId = parentId;
         }
 
         public Boolean IsInstallLocal
@@ -189,15 +189,15 @@ namespace EmbeddedUI
                 if (HasChild)
                 {
                     //BEGIN
-                    bool b = true;
+                    bool allChecked = true;
                     // Hidden children are ignored. One unchecked visible child makes a checked
                     // parent indeterminate (null).
                     foreach (var i in ChildList)
                         if (!i.IsHidden)//сомнительно однако
-                            b = b && i.isChecked;
+                            allChecked = allChecked && i.isChecked;
 
                     //(3d - IsChecked)
-                    if (!b)
+                    if (!allChecked)
                         return null;
                     //END
                 }
@@ -220,12 +220,12 @@ namespace EmbeddedUI
                         // Visible children are reset by level only when none of them was selected,
                         // using this item's Level as the threshold. Hidden children are always
                         // selected.
-                        bool first_element_false = ChildList.All(f => f.IsHidden || f.isChecked == false);//whether without any selection menu-branch
+                        bool noneChecked = ChildList.All(f => f.IsHidden || f.isChecked == false);//whether without any selection menu-branch
                         foreach (var i in ChildList)
                         {
-                            if (i.IsHidden == true)
+                            if (i.IsHidden)
                                 i.SetChecked(true);
-                            else if (first_element_false == true)
+                            else if (noneChecked)
                                 i.CheckByLevel(this.Level);
                         }
                     }
