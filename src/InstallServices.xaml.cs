@@ -44,15 +44,14 @@ namespace EmbeddedUI
         public FrameworkElement GetPageButtons()
         {
             Grid grid = new Grid();
-            // The button comes from CreateNextButton even though it is named btnBack; it leads
-            // forward to InstallWelcome.
-            Button btnBack = SetupWizard.CreateNextButton(this);
-            btnBack.IsDefault = true;
-            btnBack.Click += (s, e) =>
+            // Next leads forward to InstallWelcome.
+            Button btnNext = SetupWizard.CreateNextButton(this);
+            btnNext.IsDefault = true;
+            btnNext.Click += (s, e) =>
             {
                 NavigationService.Navigate(SetupWizard.GetPageUri("InstallWelcome.xaml"));
             };
-            grid.Children.Add(btnBack);
+            grid.Children.Add(btnNext);
             return grid;
         }
 

@@ -89,7 +89,7 @@ namespace EmbeddedUI
 				verifyTimer.Stop();
 			
 			String warning = String.Empty;
-            bool isRoot = false;
+            bool showAsWarning = false;
 			// An invalid path takes priority, and the disk space is then not checked. The free
 			// space is checked only for full setup.
 			if (!EuiHandler.SetupInfo.DONTVALIDATEPATH && !SessionInfo.VerifyTargetPath(TargetPath))
@@ -113,7 +113,7 @@ namespace EmbeddedUI
                 if (TargetPath.PathIsLogicalRoot())
                 {
                     warning = EmbeddedUI.Properties.Resource.String_NotRecommendedInstallInRoot;
-                    isRoot = true;
+                    showAsWarning = true;
                 }
 
                 if (!TargetPath.PathIsEmptyDir())
@@ -121,11 +121,11 @@ namespace EmbeddedUI
                     if (warning.IsDefined())
                         warning += Environment.NewLine;
                     warning += EmbeddedUI.Properties.Resource.String_FolderHasFiles;
-                    // isRoot sends the message to the warning panel, which leaves the Install and
-                    // Next buttons enabled, because they bind only to the error panel's
+                    // showAsWarning sends the message to the warning panel, which leaves the
+                    // Install and Next buttons enabled, because they bind only to the error panel's
                     // visibility. The timer is re-armed so that the folder becoming empty clears
                     // the note.
-                    isRoot = true;
+                    showAsWarning = true;
 
                     if (verifyTimer == null)
                     {
@@ -144,7 +144,7 @@ namespace EmbeddedUI
 			else 
 			{
                 RequiredDiskSpace.Visibility = Visibility.Collapsed;
-                if (isRoot)
+                if (showAsWarning)
                 {
                     TargetPathWarningTextBlock.Text = warning;
                     TargetPathWarning.Visibility = Visibility.Visible;
@@ -261,8 +261,7 @@ namespace EmbeddedUI
 			{
 				Window wnd = SetupWizard.GetMainWnd();
                 BrowseForFolder dialog = new BrowseForFolder();
-			    bool dontvalidatepath = EuiHandler.SetupInfo.DONTVALIDATEPATH;
-			    string selectedPath = dialog.SelectFolder(null, TargetPath, wnd, dontvalidatepath);
+			    string selectedPath = dialog.SelectFolder(null, TargetPath, wnd, EuiHandler.SetupInfo.DONTVALIDATEPATH);
 
 
 			    // An empty or blank result, as when the dialog is cancelled, leaves the path

@@ -24,17 +24,17 @@ namespace EmbeddedUI
 
 		public FrameworkElement GetPageButtons()
 		{
-			Button buttonNext = new Button();
-			buttonNext.Content = EmbeddedUI.Properties.Resource.String_Close;
-			buttonNext.IsDefault = true;
+			Button buttonClose = new Button();
+			buttonClose.Content = EmbeddedUI.Properties.Resource.String_Close;
+			buttonClose.IsDefault = true;
 			// Close is both the default and the cancel button, so Enter and Esc both close setup.
-			buttonNext.IsCancel = true;
-			buttonNext.Click += (s, e) =>
+			buttonClose.IsCancel = true;
+			buttonClose.Click += (s, e) =>
 			{
                 SetupWizard.CloseSetup();
 			};
 
-			return buttonNext;
+			return buttonClose;
 		}
 
 		public MessageResult? ProcessMessage(InstallMessage messageType, Record messageRecord, MessageButtons buttons, MessageIcon icon, MessageDefaultButton defaultButton)
