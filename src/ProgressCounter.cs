@@ -43,7 +43,9 @@ namespace EmbeddedUI {
 					}
 					break;
 				case InstallMessage.Progress: {
-						if (messageData == null || JustProgress(messageData) == true) { }
+						if (messageData != null) {
+							JustProgress(messageData);
+						}
 					}
 					break;
 				default:
@@ -86,9 +88,8 @@ namespace EmbeddedUI {
 						return false;
 					}
 
-					int rawTotal = message.GetInteger(2);
 					// total - (windows update) bytes, install - ( file lock on ...msp) ticks
-					total = (uint)rawTotal;
+					total = (uint)message.GetInteger(2);
 					// mock value for progress bar
 					if (currentPhase == 0 && total <= Int64.MaxValue - 50 /*as int64*/) {
 						// The first phase gets 50 extra ticks, so it never reads as complete at
@@ -119,8 +120,7 @@ namespace EmbeddedUI {
 						enableActionData = false;
 					} else {
 						enableActionData = true;
-						int rawStep = message.GetInteger(2);
-						actionStep = rawStep;
+						actionStep = message.GetInteger(2);
 					}
 					break;
 				case 2: // ProgressActionData
@@ -146,13 +146,12 @@ namespace EmbeddedUI {
 			double[] segments = { 0.25, 0.7, 0.05 };
 
 			// undefined Rollback scenario
-			if (currentPhase == 2 & reset && total == 0 && MoveForward) {
+			if (currentPhase == 2 && reset && total == 0 && MoveForward) {
 				Progress = 1.0;
 			} else if ((hasRollback || currentPhase > 2) && total != 0) {
 				// After a rollback or past phase three the bar shows the raw ratio with no
 				// segments, e.g. 30 of 60 gives 0.5; an empty phase leaves it as it was.
-				double r = (double)completed / total;
-				Progress = r;
+				Progress = (double)completed / total;
 			} else if (currentPhase >= 0 && total > 0) {
 				double r = (double)completed / total;
 				// Example: phase 1 halfway gives 0.25 + 0.7 * 0.5 = 0.6.
@@ -170,17 +169,17 @@ namespace EmbeddedUI {
 		public int Percentage() {
 			// Percent values outside 0 to 100 are folded back: negatives lose their sign and
 			// anything above 100 is capped.
-			int pp = (int)Math.Round(Progress * 100);
-			if (pp < 0 || pp > 100) {
+			int percent = (int)Math.Round(Progress * 100);
+			if (percent < 0 || percent > 100) {
 				// behaviour for rollback while uninstalling any component
-				if (pp < 0) {
-					pp *= -1;
+				if (percent < 0) {
+					percent *= -1;
 				}
-				if (pp > 100) {
-					pp = 100;
+				if (percent > 100) {
+					percent = 100;
 				}
 			}
-			return pp;
+			return percent;
 		}
 
 		public double CalcValue(double min, double max) {

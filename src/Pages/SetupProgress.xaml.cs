@@ -206,8 +206,8 @@ namespace EmbeddedUI.Pages
                 if (messageType == InstallMessage.CommonData
                     && messageRecord != null && messageRecord.FieldCount >= 2)
                 {
-                    int remoteProcessId = messageRecord.GetInteger(1);
-                    switch (remoteProcessId)
+                    int dataType = messageRecord.GetInteger(1);
+                    switch (dataType)
                     {
                         case 0x00:
                             break;
