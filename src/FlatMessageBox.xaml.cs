@@ -94,6 +94,7 @@ namespace EmbeddedUI
             switch (Buttons)
             {
                 case MessageBoxButton.OK:
+                {
                     // Being both default and cancel, this single button answers Enter and Escape
                     // alike with OK.
                     Button buttonOK = new Button()
@@ -111,37 +112,41 @@ namespace EmbeddedUI
                     };
                     panel.Children.Add(buttonOK);
                     break;
+                }
 
                 case MessageBoxButton.OKCancel:
-                    Button buttonOKOK = new Button()
+                {
+                    Button buttonOK = new Button()
                     {
                         Content = EmbeddedUI.Properties.Resource.String_OK,
                         IsDefault = true
                     };
-                    buttonOKOK.Click += (object s, RoutedEventArgs e) =>
+                    buttonOK.Click += (object s, RoutedEventArgs e) =>
                     {
                         Result = MessageBoxResult.OK;
                         Close();
                     };
-                    Button buttonCancelCancel = new Button()
+                    Button buttonCancel = new Button()
                     {
                         Content = EmbeddedUI.Properties.Resource.String_Cancel,
                         IsCancel = true
                     };
-                    buttonCancelCancel.Click += (object s, RoutedEventArgs e) =>
+                    buttonCancel.Click += (object s, RoutedEventArgs e) =>
                     {
                         Result = MessageBoxResult.Cancel;
                         Close();
                     };
                     panel.ColumnDefinitions.Add(new ColumnDefinition());
                     panel.ColumnDefinitions.Add(new ColumnDefinition());
-                    Grid.SetColumn(buttonOKOK, 0);
-                    Grid.SetColumn(buttonCancelCancel, 1);
-                    panel.Children.Add(buttonOKOK);
-                    panel.Children.Add(buttonCancelCancel);
+                    Grid.SetColumn(buttonOK, 0);
+                    Grid.SetColumn(buttonCancel, 1);
+                    panel.Children.Add(buttonOK);
+                    panel.Children.Add(buttonCancel);
                     break;
+                }
 
                 case MessageBoxButton.YesNo:
+                {
                     Button buttonYes = new Button()
                     {
                         Content = EmbeddedUI.Properties.Resource.String_Yes,
@@ -169,35 +174,37 @@ namespace EmbeddedUI
                     panel.Children.Add(buttonYes);
                     panel.Children.Add(buttonNo);
                     break;
+                }
 
                 case MessageBoxButton.YesNoCancel:
-                    Button buttonYesYes = new Button()
+                {
+                    Button buttonYes = new Button()
                     {
                         Content = EmbeddedUI.Properties.Resource.String_Yes,
                         IsDefault = true
                     };
-                    buttonYesYes.Click += (object s, RoutedEventArgs e) =>
+                    buttonYes.Click += (object s, RoutedEventArgs e) =>
                     {
                         Result = MessageBoxResult.Yes;
                         Close();
                     };
                     // No is neither default nor cancel, so only a click selects it; Enter gives
                     // Yes and Escape gives Cancel.
-                    Button buttonNoNo = new Button()
+                    Button buttonNo = new Button()
                     {
                         Content = EmbeddedUI.Properties.Resource.String_No,
                     };
-                    buttonNoNo.Click += (object s, RoutedEventArgs e) =>
+                    buttonNo.Click += (object s, RoutedEventArgs e) =>
                     {
                         Result = MessageBoxResult.No;
                         Close();
                     };
-                    Button buttonCancelCancel1 = new Button()
+                    Button buttonCancel = new Button()
                     {
                         Content = EmbeddedUI.Properties.Resource.String_Cancel,
                         IsCancel = true
                     };
-                    buttonCancelCancel1.Click += (object s, RoutedEventArgs e) =>
+                    buttonCancel.Click += (object s, RoutedEventArgs e) =>
                     {
                         Result = MessageBoxResult.Cancel;
                         Close();
@@ -205,13 +212,14 @@ namespace EmbeddedUI
                     panel.ColumnDefinitions.Add(new ColumnDefinition());
                     panel.ColumnDefinitions.Add(new ColumnDefinition());
                     panel.ColumnDefinitions.Add(new ColumnDefinition());
-                    Grid.SetColumn(buttonYesYes, 0);
-                    Grid.SetColumn(buttonNoNo, 1);
-                    Grid.SetColumn(buttonCancelCancel1, 2);
-                    panel.Children.Add(buttonYesYes);
-                    panel.Children.Add(buttonNoNo);
-                    panel.Children.Add(buttonCancelCancel1);
+                    Grid.SetColumn(buttonYes, 0);
+                    Grid.SetColumn(buttonNo, 1);
+                    Grid.SetColumn(buttonCancel, 2);
+                    panel.Children.Add(buttonYes);
+                    panel.Children.Add(buttonNo);
+                    panel.Children.Add(buttonCancel);
                     break;
+                }
             }
 
             ButtonsPanel.Content = panel;
