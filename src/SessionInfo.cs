@@ -225,15 +225,15 @@ namespace EmbeddedUI {
 				InstallDir = OLDINSTALLDIR;
 			} else {
 				if (Installed) {
-					string edir = null;
+					string installLocation = null;
 					try {
 						// Lookup errors are swallowed so a product without a readable install
 						// location falls back to the old folder.
-						edir = new ProductInstallation(session["ProductCode"]).InstallLocation;
+						installLocation = new ProductInstallation(session["ProductCode"]).InstallLocation;
 					} catch (Exception) {}
 
-					if (edir != null && edir.IsDefined()) {
-						InstallDir = edir;
+					if (installLocation != null && installLocation.IsDefined()) {
+						InstallDir = installLocation;
 					} else {
 						InstallDir = oldDir;
 					}
@@ -438,11 +438,11 @@ namespace EmbeddedUI {
 		/// <summary>
 		/// Hands the properties that TryCommit gathered to the installer.
 		/// </summary>
-		public void CommitTo(Session _session) {
+		public void CommitTo(Session session) {
 			if (disableCommit || commitedProps == null)
 				return;
 			foreach (var prop in commitedProps) {
-				_session[prop.Key] = prop.Value;
+				session[prop.Key] = prop.Value;
 			}
 		}
 
@@ -459,12 +459,10 @@ namespace EmbeddedUI {
 
 				if (ProductExePath.IsDefined() && InstallDir.IsDefined()) {
 					// Moves the exe path from under the default folder into the chosen folder.
-					string relPath = ProductExePath.PathNormalize(true).
+					ProductExePath = ProductExePath.PathNormalize(true).
 						PathReplace(							// don't make 'C:\Program Files (x86)\'
 						defInstallDir.PathNormalize(false),		// C:\Program Files (x86) -> PFFolder[] ( == [ProgramFilesFolder]
 						InstallDir.PathNormalize(false));		// C:\Alien Folder
-
-					ProductExePath = relPath;
 				}
 			} catch (Exception) { }
 		}
@@ -492,8 +490,7 @@ namespace EmbeddedUI {
 					// Features that belong to a module are left out of ADDLOCAL and REMOVE.
 					var opens = from f in Features where (f.IsInstallLocal && f.Module == null) select f.FeaId;
 					if (opens.Count() > 0) {
-						string csvOpen = string.Join(",", opens);
-						output["ADDLOCAL"] = csvOpen;
+						output["ADDLOCAL"] = string.Join(",", opens);
 					}
 
 					if (CurrentMode == InstallMode.Modify) {
@@ -501,8 +498,7 @@ namespace EmbeddedUI {
 						// only adds.
 						var closes = from f in Features where (!f.IsInstallLocal && f.Module == null) select f.FeaId;
 						if (closes.Count() > 0) {
-							string csvClose = string.Join(",", closes);
-							output["REMOVE"] = csvClose;
+							output["REMOVE"] = string.Join(",", closes);
 						}
 					}
 				}
