@@ -87,7 +87,7 @@ namespace EmbeddedUI
 
 		    if (_needVerifyDiskSpace)
 		    {
-		        _VerifyDiskSpace();
+		        VerifyDiskSpace();
 		    }
 		}
 		private void checkAll_Click(object sender, RoutedEventArgs e)
@@ -100,7 +100,7 @@ namespace EmbeddedUI
 				_needVerifyDiskSpace = false;
                 Features.CheckAll(check);
 				_needVerifyDiskSpace = true;
-				_VerifyDiskSpace();
+				VerifyDiskSpace();
 		    }
 		}
 
@@ -118,7 +118,7 @@ namespace EmbeddedUI
 				Features.CheckBy(InstallState.Default);
 			}
 			_needVerifyDiskSpace = true;
-			_VerifyDiskSpace();
+			VerifyDiskSpace();
 		}
 
 		public FrameworkElement GetPageButtons()
@@ -215,7 +215,7 @@ namespace EmbeddedUI
 		/// Each call stops any pending timer. After a failure it re-arms, so the check repeats
 		/// every 3 seconds until it passes, and a pass leaves the timer stopped.
 		/// </summary>
-		void _VerifyDiskSpace()
+		void VerifyDiskSpace()
 		{
 			if (verifyTimer != null)
 				verifyTimer.Stop();
@@ -234,7 +234,7 @@ namespace EmbeddedUI
 
 				if (verifyTimer == null)
 				{
-					verifyTimer = InstallWelcome.CreateVerifyTimer(_VerifyDiskSpace);
+					verifyTimer = InstallWelcome.CreateVerifyTimer(VerifyDiskSpace);
 				}
 				verifyTimer.Start();
 			}
