@@ -11,7 +11,7 @@ namespace System.Diagnostics
         public static string CallerName(int depth = 2)
         {
             string name = string.Empty;
-            for (int i = 0; i < 0 + 1; i++)
+            for (int i = 0; i < 1; i++)
             {
                 var method = new StackFrame(depth + i).GetMethod();
                 if (method != null)
@@ -35,7 +35,7 @@ namespace System.Diagnostics
                     // A frame without method info yields "?.?".
                     if (i == 0)
                     {
-                        name += "?" + "." + "?";
+                        name += "?.?";
                     }
                 }
             }
