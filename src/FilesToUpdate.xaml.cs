@@ -6,7 +6,7 @@ namespace EmbeddedUI
     using System.Windows.Media;
 
     /// <summary>
-    /// Interaction logic for FilesInUse.xaml
+    /// Interaction logic for FilesToUpdate.xaml
     /// </summary>
     public partial class FilesToUpdate : Page, IWizardPage
     {
