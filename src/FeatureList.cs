@@ -344,14 +344,14 @@ public class FeatureList : ObservableCollection<FeatureItem>
         var installDirs = new HashSet<string>();
         try
         {
-            Dictionary<string, string> comptable = db.FetchPairs("Component", "Directory_", false);
-            Dictionary<string, string> dirtable = db.FetchPairs("Directory", "Directory_Parent", false);
+            Dictionary<string, string> componentDirs = db.FetchPairs("Component", "Directory_", false);
+            Dictionary<string, string> directoryParents = db.FetchPairs("Directory", "Directory_Parent", false);
 
-            foreach (var kv in comptable)
+            foreach (var kv in componentDirs)
             {
                 try
                 {
-                    string cid     = kv.Key; 
+                    string componentId = kv.Key;
                     string dirname = kv.Value;  // имя текущей дир-ии
                     // The walk up the Directory table is capped at 512 steps so a cyclic parent
                     // chain cannot loop forever.
@@ -359,12 +359,12 @@ public class FeatureList : ObservableCollection<FeatureItem>
                     {
                         if (dirname == "INSTALLDIR")
                         {
-                            installDirs.Add(cid); // добавить Компонент каталога и вложенных в INSTALLDIR
+                            installDirs.Add(componentId); // добавить Компонент каталога и вложенных в INSTALLDIR
                             break;
                         }
                         // A directory missing from the table throws here and skips only that
                         // component.
-                        var parent = dirtable[dirname]; // имя родительской
+                        var parent = directoryParents[dirname]; // имя родительской
                         // A root directory has an empty parent or names itself as its own parent;
                         // the walk stops there without reaching INSTALLDIR.
                         if (string.IsNullOrEmpty(parent) || parent == dirname)
