@@ -307,7 +307,7 @@ namespace EmbeddedUI
         public MessageResult ProcessMessage(InstallMessage messageType, Record messageRecord, MessageButtons buttons, MessageIcon icon, MessageDefaultButton defaultButton)
         {
             messageCount++;
-            MessageResult msgRes = 0;
+            MessageResult msgRes = MessageResult.None;
             try
             {
                 // State detection runs for every message, even when the UI is already gone.
@@ -530,7 +530,7 @@ namespace EmbeddedUI
         /// </summary>
         public static MessageResult MessageBox(string text, MessageButtons buttons, MessageIcon icon)
         {
-            MessageResult msgr = 0;
+            MessageResult msgr = MessageResult.None;
 
             if (current?.silentInit ?? false)
             {
@@ -619,7 +619,7 @@ namespace EmbeddedUI
                 //use simple message (just in case)
                 try
                 {
-                    // Falls back to the plain WPF box. If that also fails, the result stays 0.
+                    // Falls back to the plain WPF box. If that also fails, the result stays None.
                     var plainResult = System.Windows.MessageBox.Show(text, msgTitle, btns, img);
                     msgr = MessageTools.Convert(plainResult, buttons);
                 }
